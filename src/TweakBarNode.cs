@@ -1009,6 +1009,7 @@ namespace VVVV.Nodes
 			if (isDeviceChanged)
 			{
 				DoRead(false, myData);
+				UpdateAllNameList();
 				isDeviceChanged = false;
 			}
 			

@@ -12,11 +12,13 @@ namespace TweakBarNodes.Tests
 	public abstract class NodeTest : IDisposable
 	{
 		protected readonly StringWriter Log = new StringWriter();
+		readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 		protected readonly Host Host;
 		protected readonly TweakBarNode TweakBar;
 
 		protected NodeTest()
 		{
+			Directory.CreateDirectory(folder);
 			AntTweakBar.WindowSizeX = 400;
 			AntTweakBar.WindowSizeY = 300;
 			AntTweakBar.IsSizeChanged = false;
@@ -29,6 +31,7 @@ namespace TweakBarNodes.Tests
 		public void Dispose()
 		{
 			Host.Dispose();
+			Directory.Delete(folder, true);
 		}
 
 		protected TweakBarObject Bar
@@ -80,7 +83,7 @@ namespace TweakBarNodes.Tests
 
 		protected string TempFile(string text = null)
 		{
-			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+			var path = Path.Combine(folder, Guid.NewGuid() + ".txt");
 			if (text != null)
 				File.WriteAllText(path, text);
 			return path;

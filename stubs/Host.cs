@@ -117,9 +117,9 @@ namespace HostStandIn
 
 		public void Connect(object from, string output, object to, string input)
 		{
-			var target = Find(to).Inputs[input];
-			Find(to).Links.Add(new KeyValuePair<IHostPin, IHostPin>(target, Find(from).Outputs[output]));
-			target.IsConnected = true;
+			var node = Find(to);
+			node.Links.Add(new KeyValuePair<IHostPin, IHostPin>(node.Inputs[input], Find(from).Outputs[output]));
+			node.Inputs[input].IsConnected = true;
 		}
 
 		public void Frame()

@@ -72,6 +72,7 @@ namespace HostStandIn
 				var sliceType = field.FieldType.GetGenericArguments()[0];
 				var pin = (IHostPin)Activator.CreateInstance(typeof(Pin<>).MakeGenericType(sliceType));
 				var input = pinAttribute as InputAttribute;
+				// Each pin starts with one slice; an output's is what an input without defaults gets.
 				pin.Assign(new[] { DefaultOf(sliceType, input ?? new InputAttribute(pinAttribute.Name)) });
 				pin.IsChanged = true;
 				(input != null ? node.Inputs : node.Outputs)[pinAttribute.Name] = pin;

@@ -19,6 +19,11 @@ static class Program
 			Console.Error.WriteLine("usage: Example.exe <bar file to read> <.txt file to write>");
 			return 2;
 		}
+		if (!File.Exists(args[0]))
+		{
+			Console.Error.WriteLine("no such bar file: " + args[0]);
+			return 1;
+		}
 		using (var host = new Host { Device = new Device() })
 		{
 			var tweakBar = host.Create<TweakBarNode>();

@@ -24,7 +24,7 @@ namespace VVVV.Nodes
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetTopBar();
         [DllImport("AntTweakBar.dll")] public extern static bool TwSetBottomBar(IntPtr bar);
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetBottomBar();
-        [DllImport("AntTweakBar.dll")] public extern static string TwGetBarName(IntPtr bar);
+        [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetBarName(IntPtr bar);
         [DllImport("AntTweakBar.dll")] public extern static int TwGetBarCount();
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetBarByIndex(int barIndex);
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetBarByName(string barName);
@@ -46,7 +46,7 @@ namespace VVVV.Nodes
         [DllImport("AntTweakBar.dll")] public extern static int TwDefine(string def);
         [DllImport("AntTweakBar.dll")] public extern static TwType TwDefineEnum(string name, IntPtr enumValues, uint nbValues);
         [DllImport("AntTweakBar.dll")] public extern static TwType TwDefineEnumFromString(string name, string enumString);
-        [DllImport("AntTweakBar.dll")] public extern static string TwGetLastError();
+        [DllImport("AntTweakBar.dll")] public extern static IntPtr TwGetLastError();
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwHandleErrors(IntPtr errorHandler);
         [DllImport("AntTweakBar.dll")] public extern static IntPtr TwCopyCDStringToLibrary(IntPtr destPtr, IntPtr src);
         [DllImport("AntTweakBar.dll")] public extern static bool TwEventWin(IntPtr wnd, int msg, IntPtr wParam, IntPtr lParam);

@@ -24,19 +24,19 @@ namespace VVVV.Nodes
 		IDiffSpread<TweakBarObject> FInTweakBarObject;
 		
 		[Input("Toggle Name")]
-		ISpread<string> FInToggleName;
+		IDiffSpread<string> FInToggleName;
 		
 		[Input("Toggle Input")]
 		IDiffSpread<bool> FInToggleInput;
 		
 		[Input("Integer Name")]
-		ISpread<string> FInIntegerName;
+		IDiffSpread<string> FInIntegerName;
 		
 		[Input("Integer Input")]
 		IDiffSpread<int> FInIntegerInput;
 
 		[Input("Double Name")]
-		ISpread<string> FInDoubleName;
+		IDiffSpread<string> FInDoubleName;
 		
 		[Input("Double Input")]
 		IDiffSpread<double> FInDoubleInput;
@@ -101,7 +101,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInToggleName.SliceCount > FInToggleInput.SliceCount) ? FInToggleName.SliceCount : FInToggleInput.SliceCount;
 
-				if ( FInToggleInput.IsChanged && FInToggleName.SliceCount > 0)
+				if ( (FInToggleInput.IsChanged || FInToggleName.IsChanged || FInTweakBarObject.IsChanged) && FInToggleName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -118,7 +118,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInIntegerName.SliceCount > FInIntegerInput.SliceCount) ? FInIntegerName.SliceCount : FInIntegerInput.SliceCount;
 
-				if ( FInIntegerInput.IsChanged && FInIntegerName.SliceCount > 0)
+				if ( (FInIntegerInput.IsChanged || FInIntegerName.IsChanged || FInTweakBarObject.IsChanged) && FInIntegerName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -136,7 +136,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInDoubleName.SliceCount > FInDoubleInput.SliceCount) ? FInDoubleName.SliceCount : FInDoubleInput.SliceCount;
 				
-				if ( FInDoubleInput.IsChanged && FInDoubleName.SliceCount > 0)
+				if ( (FInDoubleInput.IsChanged || FInDoubleName.IsChanged || FInTweakBarObject.IsChanged) && FInDoubleName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -153,7 +153,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInStringName.SliceCount > FInStringInput.SliceCount) ? FInStringName.SliceCount : FInStringInput.SliceCount;
 				
-				if ( FInStringInput.IsChanged && FInStringName.SliceCount > 0)
+				if ( (FInStringInput.IsChanged || FInStringName.IsChanged || FInTweakBarObject.IsChanged) && FInStringName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -171,7 +171,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInColorName.SliceCount > FInColorInput.SliceCount) ? FInColorName.SliceCount : FInColorInput.SliceCount;
 				
-				if ( FInColorInput.IsChanged && FInColorName.SliceCount > 0)
+				if ( (FInColorInput.IsChanged || FInColorName.IsChanged || FInTweakBarObject.IsChanged) && FInColorName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -188,7 +188,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInDirectionName.SliceCount > FInDirectionInput.SliceCount) ? FInDirectionName.SliceCount : FInDirectionInput.SliceCount;
 				
-				if ( FInDirectionInput.IsChanged && FInDirectionName.SliceCount > 0)
+				if ( (FInDirectionInput.IsChanged || FInDirectionName.IsChanged || FInTweakBarObject.IsChanged) && FInDirectionName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{
@@ -205,7 +205,7 @@ namespace VVVV.Nodes
 				spreadMax =
 					(FInQuaternionName.SliceCount > FInQuaternionInput.SliceCount) ? FInQuaternionName.SliceCount : FInQuaternionInput.SliceCount;
 				
-				if ( FInQuaternionInput.IsChanged && FInQuaternionName.SliceCount > 0)
+				if ( (FInQuaternionInput.IsChanged || FInQuaternionName.IsChanged || FInTweakBarObject.IsChanged) && FInQuaternionName.SliceCount > 0)
 				{
 					for (int i = 0; i < spreadMax; i++)
 					{

@@ -93,7 +93,7 @@ namespace TweakBarNodes.Tests
 		}
 
 		[Fact]
-		public void SetVariableActsOnlyOnAChangeAndOnTheMatchingType()
+		public void SetVariableActsOnlyOnAChangeOfValueOrNameAndOnTheMatchingType()
 		{
 			var set = Host.Create<SetVariableNode>();
 			Host.Connect(TweakBar, "Tweakbar Object", set, "Tweakbar Object");
@@ -106,6 +106,12 @@ namespace TweakBarNodes.Tests
 			Bar["count"] = 1;
 			Host.Frame();
 			Assert.Equal(1, Bar["count"]);
+
+			// A new name takes the unchanged value too.
+			Add("Integer total");
+			Host.Set(set, "Integer Name", "total");
+			Host.Frame();
+			Assert.Equal(7, Bar["total"]);
 		}
 
 		void AssertGetVariableGivesTheSetValues()

@@ -359,7 +359,7 @@ namespace VVVV.Nodes
                 this.param = param;
 
                 getCallback = new AntTweakBar.TwGetCallback(GetCallback);
-                setCallback = new AntTweakBar.TwSetCallback(SetCallback);
+                setCallback = new AntTweakBar.TwSetCallback(ShadowSetCallback);
                 getCallbackPtr = Marshal.GetFunctionPointerForDelegate(getCallback);
                 gchGetCallbackPtr = GCHandle.Alloc(getCallbackPtr);
                 setCallbackPtr = Marshal.GetFunctionPointerForDelegate(setCallback);

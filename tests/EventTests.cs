@@ -47,8 +47,11 @@ namespace TweakBarNodes.Tests
 			Mouse(1, left: true);
 			Assert.Equal(new[] { true }, Host.Get<bool>(get, "Toggle"));
 
+			TweakBarObject.Variable changed = null;
+			Bar.variables["count"].VariableChange += (sender, variable) => changed = variable;
 			Mouse(2, wheel: 3);
 			Assert.Equal(new[] { 6 }, Host.Get<int>(get, "Integer"));
+			Assert.Same(Bar.variables["count"], changed);
 			Mouse(3, wheel: 4);
 			Assert.Equal(new[] { 0.5 }, Host.Get<double>(get, "Double"));
 

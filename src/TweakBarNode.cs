@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Runtime.InteropServices;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -457,21 +458,21 @@ namespace VVVV.Nodes
 				regex = new Regex(@"min=(?<min>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
-					min = double.Parse(match.Groups["min"].Value);
+					min = double.Parse(match.Groups["min"].Value, CultureInfo.InvariantCulture);
 				
 				// max
 				regex = null;
 				regex = new Regex(@"max=(?<max>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
-					max = double.Parse(match.Groups["max"].Value);
+					max = double.Parse(match.Groups["max"].Value, CultureInfo.InvariantCulture);
 				
 				// step
 				regex = null;
 				regex = new Regex(@"step=(?<step>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
-					step = double.Parse(match.Groups["step"].Value);
+					step = double.Parse(match.Groups["step"].Value, CultureInfo.InvariantCulture);
 				
 				// precision
 				regex = null;
@@ -894,7 +895,7 @@ namespace VVVV.Nodes
 					AddVariable(TypeEnum.Integer, name, param, int.Parse(val));
 					break;
 				case "Double":
-					AddVariable(TypeEnum.Double, name, param, double.Parse(val));
+					AddVariable(TypeEnum.Double, name, param, double.Parse(val, CultureInfo.InvariantCulture));
 					break;
 				case "String":
 					AddVariable(TypeEnum.String, name, param, val);
@@ -905,10 +906,10 @@ namespace VVVV.Nodes
 					if (c.Length != 4)
 						break;
 					RGBAColor v = new RGBAColor(
-						double.Parse(c[0]),
-						double.Parse(c[1]),
-						double.Parse(c[2]),
-						double.Parse(c[3])
+						double.Parse(c[0], CultureInfo.InvariantCulture),
+						double.Parse(c[1], CultureInfo.InvariantCulture),
+						double.Parse(c[2], CultureInfo.InvariantCulture),
+						double.Parse(c[3], CultureInfo.InvariantCulture)
 					);
 					AddVariable(TypeEnum.Color, name, param, v);
 					break;
@@ -919,9 +920,9 @@ namespace VVVV.Nodes
 					if (d.Length != 3)
 						break;
 					Vector3D v = new Vector3D(
-						double.Parse(d[0]),
-						double.Parse(d[1]),
-						double.Parse(d[2])
+						double.Parse(d[0], CultureInfo.InvariantCulture),
+						double.Parse(d[1], CultureInfo.InvariantCulture),
+						double.Parse(d[2], CultureInfo.InvariantCulture)
 					);
 					AddVariable(TypeEnum.Direction, name, param, v);
 					break;
@@ -932,10 +933,10 @@ namespace VVVV.Nodes
 					if (q.Length != 4)
 						break;
 					Vector4D v = new Vector4D(
-						double.Parse(q[0]),
-						double.Parse(q[1]),
-						double.Parse(q[2]),
-						double.Parse(q[3])
+						double.Parse(q[0], CultureInfo.InvariantCulture),
+						double.Parse(q[1], CultureInfo.InvariantCulture),
+						double.Parse(q[2], CultureInfo.InvariantCulture),
+						double.Parse(q[3], CultureInfo.InvariantCulture)
 					);
 					AddVariable(TypeEnum.Quaternion, name, param, v);
 					break;

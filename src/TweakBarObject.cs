@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using VVVV.PluginInterfaces.V1;
 using VVVV.PluginInterfaces.V2;
@@ -509,7 +510,7 @@ namespace VVVV.Nodes
 
                 if ((help == "") || (help == null))
                 {
-                    definition = string.Format("min={0} max={1} step={2} precision={3} label='{4}' group='{5}'",
+                    definition = string.Format(CultureInfo.InvariantCulture, "min={0} max={1} step={2} precision={3} label='{4}' group='{5}'",
                                                 minValue,
                                                 maxValue,
                                                 step,
@@ -519,7 +520,7 @@ namespace VVVV.Nodes
                 }
                 else
                 {
-                    definition = string.Format("min={0} max={1} step={2} precision={3} label='{4}' group='{5}' help='{6}'",
+                    definition = string.Format(CultureInfo.InvariantCulture, "min={0} max={1} step={2} precision={3} label='{4}' group='{5}' help='{6}'",
                                                 minValue,
                                                 maxValue,
                                                 step,

@@ -9,6 +9,7 @@
 #region usings
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.ComponentModel.Composition;
 using VVVV.PluginInterfaces.V1;
@@ -174,23 +175,23 @@ namespace VVVV.Nodes
                                         // Vector-like values are written as their components
                                         // joined by commas. The value is later wrapped in single
                                         // quotes, so those commas stay inside one field. Each cast
-                                        // needs Value to hold exactly that type. Numbers use the
-                                        // current culture's formatting, so a double's decimal
-                                        // separator can change with the machine's locale.
+                                        // needs Value to hold exactly that type. Numbers are
+                                        // written with a dot as decimal separator, whatever the
+                                        // machine's locale, as TweakBar's Read expects.
                                         if (variable.Type == TypeEnum.Color)
                                         {
                                                 RGBAColor color = (RGBAColor)variable.Value;
-                                                value = "" + color.R + "," + color.G + "," + color.B + "," + color.A;
+                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", color.R, color.G, color.B, color.A);
                                         }
                                         else if (variable.Type == TypeEnum.Direction)
                                         {
                                                 Vector3D color = (Vector3D)variable.Value;
-                                                value = "" + color.x + "," + color.y + "," + color.z;
+                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", color.x, color.y, color.z);
                                         }
                                         else if (variable.Type == TypeEnum.Quaternion)
                                         {
                                                 Vector4D color = (Vector4D)variable.Value;
-                                                value = "" + color.x + "," + color.y + "," + color.z + "," + color.w;
+                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", color.x, color.y, color.z, color.w);
                                         }
                                         else if (variable.Type == TypeEnum.Separator)
                                         {
@@ -200,7 +201,7 @@ namespace VVVV.Nodes
                                         }
                                         else
                                         {
-                                                value = variable.Value.ToString();
+                                                value = Convert.ToString(variable.Value, CultureInfo.InvariantCulture);
                                         }
 
                                         // The enum member's name is written as the type. For

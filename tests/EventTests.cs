@@ -64,6 +64,17 @@ namespace TweakBarNodes.Tests
 		}
 
 		[Fact]
+		public void DottedLimitsAndStepHoldUnderACommaLocale()
+		{
+			InCommaLocale(() => {
+				Add("Double rate|min=0.5 step=0.25");
+				Mouse(5);
+				Mouse(5, wheel: 2);
+			});
+			Assert.Equal(1.0, Bar["rate"]);
+		}
+
+		[Fact]
 		public void AHeldKeyOrButtonIsSentOnce()
 		{
 			Mouse(1, left: true);

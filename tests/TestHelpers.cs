@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using HostStandIn;
 using SlimDX.Direct3D9;
 using VVVV.Nodes;
@@ -79,6 +81,15 @@ namespace TweakBarNodes.Tests
 			Marshal.Copy(values, 0, ptr, values.Length);
 			AntTweakBar.TwSetParam(Bar.Bar, null, name, AntTweakBar.TwParamValueType.TW_PARAM_INT32, (uint)values.Length, ptr);
 			Marshal.FreeHGlobal(ptr);
+		}
+
+		// Runs the action where a comma is the decimal separator.
+		protected static void InCommaLocale(Action action)
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { action(); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 		}
 
 		protected string TempFile(string text = null)

@@ -1,5 +1,7 @@
 using System.IO;
+using System.Linq;
 using VVVV.Nodes;
+using VVVV.Utils.VColor;
 using Xunit;
 
 namespace TweakBarNodes.Tests
@@ -40,6 +42,24 @@ namespace TweakBarNodes.Tests
 			Assert.Equal("Saved", StringParam("label"));
 			Assert.Equal(7, Bar["count"]);
 			Assert.True(Bar.HasVariable("tint"));
+		}
+
+		[Fact]
+		public void ReadAndWriteKeepDottedNumbersUnderACommaLocale()
+		{
+			var file = TempFile();
+			InCommaLocale(() => {
+				Host.Set(TweakBar, "Filename", TempFile("var,Double,speed,'0.5',\nvar,Color,tint,'1,0.5,0,1',"));
+				Host.Set(TweakBar, "Read", true);
+				Host.Frame();
+				Host.Set(TweakBar, "Read", false);
+				Host.Set(writer, "Filename", file);
+				Host.Set(writer, "Write", true);
+				Host.Frame();
+			});
+			Assert.Equal(0.5, Bar["speed"]);
+			Assert.Equal(new RGBAColor(1, 0.5, 0, 1), Bar["tint"]);
+			Assert.Equal(new[] { "var,Double,speed,'0.5',", "var,Color,tint,'1,0.5,0,1'," }, File.ReadAllLines(file).Skip(5));
 		}
 
 		[Fact]

@@ -74,7 +74,8 @@ namespace VVVV.Nodes{
 
         /// <summary>
         /// These hold the characters and key codes from the previous keyboard check; a key counts
-        /// as new only if it is absent here. Both lists are rebuilt at the end of
+        /// as new only if it is absent here. A character sent in this check is added at once, so
+        /// that no other new key sends it again. Both lists are rebuilt at the end of
         /// CheckKeyboardState, after the sends, because the send loop must compare against the old
         /// contents.
         /// </summary>
@@ -203,13 +204,14 @@ namespace VVVV.Nodes{
 
                     // special key check
                     if (specialKey == -1) {
-                        // Any other new key sends a character instead: the last entry of keyChars
-                        // that was not held in the previous check. If there is no such character,
-                        // as with a lone Shift press, nothing is sent.
+                        // Any other new key sends a character instead: the first entry of keyChars
+                        // that was not held in the previous check nor sent for another key in this
+                        // one. If there is no such character, as with a lone Shift press, nothing
+                        // is sent.
                         foreach (char c in keyChars) {
 
                             char ch = c;
-                            if (!pressedChars.Contains(ch)) specialKey = Convert.ToInt32(ch);
+                            if (!pressedChars.Contains(ch)) { specialKey = Convert.ToInt32(ch); pressedChars.Add(ch); break; }
                         }
                     }
 

@@ -88,6 +88,11 @@ namespace TweakBarNodes.Tests
 			Key(Keys.Back, "");
 			Key(Keys.Back, "");
 			Assert.Equal(new[] { "h" }, Host.Get<string>(get, "String"));
+
+			// Two keys new in one check send one character each.
+			Host.Set(events, "Keyboard State", new KeyboardState(new[] { Keys.O, Keys.K }, "ok"));
+			Host.Frame();
+			Assert.Equal(new[] { "hok" }, Host.Get<string>(get, "String"));
 		}
 	}
 }

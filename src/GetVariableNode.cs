@@ -113,8 +113,8 @@ namespace VVVV.Nodes
                         if (tweakBarObject.variables[name].Type == TypeEnum.Button)
                         {
                             FButtonOutput[i] = (bool)tweakBarObject.variables[name].Value;
+                            tweakBarObject.variables[name].Value = false;
                         }
-                        tweakBarObject.variables[name].Value = false;
                     }
                 }
             }

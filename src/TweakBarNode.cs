@@ -784,19 +784,25 @@ namespace VVVV.Nodes
 			}
 			
 			String line;
-			do
+			try
 			{
-				line = stream_reader.ReadLine();
-				
-				if (line != null)
+				do
 				{
-					if (line.StartsWith("bar"))
-						ReadBarParam(line);
-					else if (line.StartsWith("var"))
-						ReadVarParam(line);
-				}
-			} while (line != null);
-			stream_reader.Close();
+					line = stream_reader.ReadLine();
+					
+					if (line != null)
+					{
+						if (line.StartsWith("bar"))
+							ReadBarParam(line);
+						else if (line.StartsWith("var"))
+							ReadVarParam(line);
+					}
+				} while (line != null);
+			}
+			finally
+			{
+				stream_reader.Close();
+			}
 		}
 		#endregion Method DoRead
 		

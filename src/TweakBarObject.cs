@@ -27,6 +27,8 @@ namespace VVVV.Nodes
 
         public void clean()
         {
+            // Dispose variables and buttons while their bar still exists
+            foreach (Variable variable in variables.Values) variable.Dispose();
             // Delete tweak bar
             if (Bar != IntPtr.Zero)
             {

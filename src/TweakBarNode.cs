@@ -359,7 +359,6 @@ namespace VVVV.Nodes
 				group_str = match.Groups["group"].Value;
 			
 			// help
-			regex = null;
 			regex = new Regex(@"help='(?<help>.*?)'", options);
 			match = regex.Match(param);
 			if (match.Success)
@@ -369,7 +368,6 @@ namespace VVVV.Nodes
 			{
 				// true
 				String true_str = "ON";
-				regex = null;
 				regex = new Regex(@"true=(?<true>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
@@ -377,7 +375,6 @@ namespace VVVV.Nodes
 				
 				// false
 				String false_str = "OFF";
-				regex = null;
 				regex = new Regex(@"false=(?<false>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
@@ -408,21 +405,18 @@ namespace VVVV.Nodes
 				int step = 1;
 				
 				// min
-				regex = null;
 				regex = new Regex(@"min=(?<min>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
 					min = int.Parse(match.Groups["min"].Value);
 				
 				// max
-				regex = null;
 				regex = new Regex(@"max=(?<max>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
 					max = int.Parse(match.Groups["max"].Value);
 				
 				// step
-				regex = null;
 				regex = new Regex(@"step=(?<step>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
@@ -454,28 +448,24 @@ namespace VVVV.Nodes
 				int precision = 2;
 				
 				// min
-				regex = null;
 				regex = new Regex(@"min=(?<min>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
 					min = double.Parse(match.Groups["min"].Value, CultureInfo.InvariantCulture);
 				
 				// max
-				regex = null;
 				regex = new Regex(@"max=(?<max>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
 					max = double.Parse(match.Groups["max"].Value, CultureInfo.InvariantCulture);
 				
 				// step
-				regex = null;
 				regex = new Regex(@"step=(?<step>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
 					step = double.Parse(match.Groups["step"].Value, CultureInfo.InvariantCulture);
 				
 				// precision
-				regex = null;
 				regex = new Regex(@"precision=(?<precision>.*?)\s", options);
 				match = regex.Match(param);
 				if (match.Success)
@@ -579,7 +569,6 @@ namespace VVVV.Nodes
 			else if (type == TypeEnum.Enumerations)
 			{
 				String enum_str = "";
-				regex = null;
 				regex = new Regex(@"enum='(?<enum>.*?)'", options);
 				match = regex.Match(param);
 				if (match.Success)
@@ -987,8 +976,7 @@ namespace VVVV.Nodes
 				AntTweakBar.GStateBlock = new StateBlock(device, StateBlockType.All);
 			}
 			
-			var data = new DeviceData();
-			return data;
+			return new DeviceData();
 		}
 		
 		protected override void UpdateDeviceData(DeviceData deviceData)

@@ -114,7 +114,6 @@ namespace VVVV.Nodes
 					}
 				}
 
-				spreadMax = 0;
 				spreadMax =
 					(FInIntegerName.SliceCount > FInIntegerInput.SliceCount) ? FInIntegerName.SliceCount : FInIntegerInput.SliceCount;
 
@@ -132,7 +131,6 @@ namespace VVVV.Nodes
 				}
 
 				
-				spreadMax = 0;
 				spreadMax =
 					(FInDoubleName.SliceCount > FInDoubleInput.SliceCount) ? FInDoubleName.SliceCount : FInDoubleInput.SliceCount;
 				
@@ -149,7 +147,6 @@ namespace VVVV.Nodes
 					}
 				}
 
-				spreadMax = 0;
 				spreadMax =
 					(FInStringName.SliceCount > FInStringInput.SliceCount) ? FInStringName.SliceCount : FInStringInput.SliceCount;
 				
@@ -167,7 +164,6 @@ namespace VVVV.Nodes
 				}
 
 
-				spreadMax = 0;
 				spreadMax =
 					(FInColorName.SliceCount > FInColorInput.SliceCount) ? FInColorName.SliceCount : FInColorInput.SliceCount;
 				
@@ -184,7 +180,6 @@ namespace VVVV.Nodes
 					}
 				}
 				
-				spreadMax = 0;
 				spreadMax =
 					(FInDirectionName.SliceCount > FInDirectionInput.SliceCount) ? FInDirectionName.SliceCount : FInDirectionInput.SliceCount;
 				
@@ -201,7 +196,6 @@ namespace VVVV.Nodes
 					}
 				}
 
-				spreadMax = 0;
 				spreadMax =
 					(FInQuaternionName.SliceCount > FInQuaternionInput.SliceCount) ? FInQuaternionName.SliceCount : FInQuaternionInput.SliceCount;
 				

@@ -145,11 +145,9 @@ namespace VVVV.Nodes{
             // Only one modifier is passed. If several are held, the last matching code in keyCodes
             // wins, so Shift plus Control sends whichever of the two comes later.
             AntTweakBar.TwKeyModifier modifier = AntTweakBar.TwKeyModifier.TW_KMOD_NONE;
-            Keys key;
 
             // check if any modifier is pressed
-            foreach (Keys k in keyCodes) {
-                key = k;
+            foreach (Keys key in keyCodes) {
                 if (key == Keys.ShiftKey || key == Keys.Shift) {
                     modifier = AntTweakBar.TwKeyModifier.TW_KMOD_SHIFT;
                 } else if (key == Keys.ControlKey || key == Keys.Control) {
@@ -160,8 +158,7 @@ namespace VVVV.Nodes{
             }
 
             // add pressed keys
-            foreach (Keys k in keyCodes) {
-                key = k;
+            foreach (Keys key in keyCodes) {
                 // Only keys not held in the previous check are handled, so holding a key sends it
                 // once rather than on every frame. Keys.None is ignored.
                 if (key != Keys.None && !pressedKeys.Contains(key)) {
@@ -208,9 +205,7 @@ namespace VVVV.Nodes{
                         // that was not held in the previous check nor sent for another key in this
                         // one. If there is no such character, as with a lone Shift press, nothing
                         // is sent.
-                        foreach (char c in keyChars) {
-
-                            char ch = c;
+                        foreach (char ch in keyChars) {
                             if (!pressedChars.Contains(ch)) { specialKey = Convert.ToInt32(ch); pressedChars.Add(ch); break; }
                         }
                     }
@@ -221,16 +216,13 @@ namespace VVVV.Nodes{
 
             // update pressedChars
             pressedChars.Clear();
-            foreach (char c in keyChars) {
-
-                char ch = c;
+            foreach (char ch in keyChars) {
                 pressedChars.Add(ch);
             }
 
             // update pressedKeys
             pressedKeys.Clear();
-            foreach (Keys k in keyCodes) {
-                key = k;
+            foreach (Keys key in keyCodes) {
                 if (key != Keys.None) pressedKeys.Add(key);
             }
         }

@@ -132,7 +132,7 @@ namespace VVVV.Nodes{
 
             // The raw wheel value is sent whenever it differs from the last value sent; the
             // difference between them is not sent.
-            if (!(this.mouseWheel == FInMouseState[0].MouseWheel)) {
+            if (this.mouseWheel != FInMouseState[0].MouseWheel) {
                 AntTweakBar.TwMouseWheel(FInMouseState[0].MouseWheel);
                 this.mouseWheel = FInMouseState[0].MouseWheel;
             }
@@ -170,7 +170,7 @@ namespace VVVV.Nodes{
                     if (key == Keys.Back) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_BACKSPACE");
                     else if (key == Keys.Tab) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_TAB");
                     else if (key == Keys.Clear) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_CLEAR");
-                    else if (key == Keys.Return || key == Keys.Return) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_RETURN");
+                    else if (key == Keys.Return) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_RETURN");
                     else if (key == Keys.Escape) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_ESCAPE");
                     else if (key == Keys.Space) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_SPACE");
                     else if (key == Keys.Delete) specialKey = (int)Enum.Parse(typeof(AntTweakBar.TwKeySpecial), "TW_KEY_DELETE");

@@ -55,7 +55,7 @@ namespace VVVV.Nodes
         public static bool init(TwGraphAPI graphAPI, IntPtr device)
         {
             initialized = TwInit(graphAPI, device);
-            return initialized ? true : false;
+            return initialized;
         }
 
         public static void Terminate()

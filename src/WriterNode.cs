@@ -185,13 +185,13 @@ namespace VVVV.Nodes
                                         }
                                         else if (variable.Type == TypeEnum.Direction)
                                         {
-                                                Vector3D color = (Vector3D)variable.Value;
-                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", color.x, color.y, color.z);
+                                                Vector3D direction = (Vector3D)variable.Value;
+                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", direction.x, direction.y, direction.z);
                                         }
                                         else if (variable.Type == TypeEnum.Quaternion)
                                         {
-                                                Vector4D color = (Vector4D)variable.Value;
-                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", color.x, color.y, color.z, color.w);
+                                                Vector4D quaternion = (Vector4D)variable.Value;
+                                                value = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", quaternion.x, quaternion.y, quaternion.z, quaternion.w);
                                         }
                                         else if (variable.Type == TypeEnum.Separator)
                                         {
